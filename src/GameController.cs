@@ -662,6 +662,7 @@ public class GameController : MonoBehaviour
         else
         {
             Debug.Log("[ゲーム終了] どちらかが死亡");
+            Debug.Log(battleStats.GetDebugString());
         }
     }
 

@@ -1,0 +1,8 @@
+/// <summary>
+/// パンチマークが並ぶ向き
+/// </summary>
+public enum PunchMarkGrowDirection
+{
+    LeftToRight,
+    RightToLeft
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// 称号のカテゴリ
+/// </summary>
+public enum TitleCategory
+{
+    AttackTotal,
+    DefenseTotal,
+    ConsecutiveSuccess,
+    SpecialMoveCount,
+    FailureCount,
+    ComboCount
+}
