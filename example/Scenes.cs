@@ -99,11 +99,11 @@ public static class Scenes
         Set(state, "activeColor", Color.red);
 
         GameObject tabs = UI("SaveLoadTabs", canvas, 0, 0, 1920, 1080);
-        SaveLoadTab("Tab1", tabs.transform, Tab1At);
-        SaveLoadTab("Tab2", tabs.transform, Tab2At);
+        SaveLoadTab("Tab1", tabs.transform, Tab1At, "1");
+        SaveLoadTab("Tab2", tabs.transform, Tab2At, "2");
     }
 
-    private static void SaveLoadTab(string name, Transform parent, Vector2 screen)
+    private static void SaveLoadTab(string name, Transform parent, Vector2 screen, string label)
     {
         Image image = Img(name, parent, "tab_off", screen.x - 960, screen.y - 540, 160, 60);
         var tab = image.gameObject.AddComponent<SaveLoadPageTab>();
@@ -112,7 +112,7 @@ public static class Scenes
         Set(tab, "offSprite", image.sprite);
         Set(tab, "onSprite", Sprite.Placeholder("tab_on"));
         Set(tab, "setSprite", Sprite.Placeholder("tab_set"));
-        Text("Label", image.transform, name == "Tab1" ? "1" : "2", 0, 0, 160, 60);
+        Text("Label", image.transform, label, 0, 0, 160, 60);
     }
 
     // ------------------------------------------------------------------------------------------
@@ -121,25 +121,9 @@ public static class Scenes
 
     public static void BuildBattle()
     {
-        // Prefabs: kept under an inactive holder, outside the canvas; the scripts Instantiate them.
-        GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        Transform pf = prefabs.transform;
-        GameObject arrowPrefab = ArrowPrefab(pf);
-        GameObject commandPanelPrefab = CommandPanelPrefab("CommandPanel", pf, arrowPrefab);
-        GameObject enemyPanelPrefab = CommandPanelPrefab("EnemyCommandPanel", pf, arrowPrefab);
-        GameObject commandIconPrefab = UI("CommandIcon", pf, 0, 0, 120, 40);
-        CommandIcon(commandIconPrefab);
-        GameObject markPrefab = Img("PunchMark", pf, "punch_mark", 0, 0, 60, 60).gameObject;
-        Img("Flash", markPrefab.transform, null, 0, 0, 60, 60);
-        GameObject atkEffectPrefab = Img("PunchMarkAtkEffect", pf, "effect_atk_break", 0, 0, 80, 80).gameObject;
-        GameObject defEffectPrefab = Img("PunchMarkDefEffect", pf, "effect_def_break", 0, 0, 80, 80).gameObject;
-        GameObject shootEffectPrefab = Img("PunchMarkShootEffect", pf, "effect_shoot", 0, 0, 80, 80).gameObject;
-        GameObject kakimojiPrefab = KakimojiPrefab(pf);
-        GameObject comboRowPrefab = ComboRowPrefab(pf);
+        BattlePrefabs prefabs = Prefabs();
 
-        GameObject gcObject = new GameObject("GameController");
-        var gc = gcObject.AddComponent<GameController>();
+        var gc = new GameObject("GameController").AddComponent<GameController>();
         var commandManager = new GameObject("CommandManager").AddComponent<CommandManager>();
         var sfx = new GameObject("SfxPlayControll").AddComponent<SfxPlayControll>();
         new GameObject("BgmPlayControll").AddComponent<BgmPlayControll>();
@@ -151,7 +135,7 @@ public static class Scenes
         var bgSet = bgRoot.AddComponent<BattleBGSet>();
         Set(bgSet, "bg", Change(Img("Background", bgRoot.transform, null, 0, 0, 1920, 1080), "bg_street", "bg_school", "bg_riverside"));
         Set(bgSet, "gunsyuu", Change(Img("Gunsyuu", bgRoot.transform, null, 0, -300, 1920, 480), "crowd_students", "crowd_yankees"));
-        Animator bgFade = Anim(Img("BGFade", canvas, "black", 0, 0, 1920, 1080).gameObject, "Idle");
+        Animator bgFade = Anim(Img("BGFade", canvas, "bg_fade", 0, 0, 1920, 1080).gameObject, "Idle");
 
         // Fighters.
         var player = Fighter<PlayerAttackControll>("Player", canvas, -560, sfx, out Animator playerIntro);
@@ -174,39 +158,42 @@ public static class Scenes
         TimeGuageController timeGuage = TimeGuage(hud.transform);
 
         // Attack / defence values beside each fighter, with the icons of the skills used this round.
-        KougekiChiController playerKc = Kougekichi("PlayerKougekichi", canvas, -250, commandIconPrefab);
-        KougekiChiController enemyKc = Kougekichi("EnemyKougekichi", canvas, 250, commandIconPrefab);
+        KougekiChiController playerKc = Kougekichi("PlayerKougekichi", canvas, -250, prefabs.commandIcon);
+        KougekiChiController enemyKc = Kougekichi("EnemyKougekichi", canvas, 250, prefabs.commandIcon);
         Set(player, "kougekichiController", playerKc);
         Set(enemy, "kougekichiController", enemyKc);
 
-        // Punch marks: four rows, players' grow right to left, enemy's left to right.
+        // Punch marks: four rows, the player's grow right to left, the enemy's left to right.
         GameObject marks = UI("PunchMarks", canvas, 0, 150, 1200, 200);
         var markController = marks.AddComponent<PunchMarkController>();
-        Set(markController, "playerAttackLine", MarkLine("PlayerAttackLine", marks.transform, -310, 40, markPrefab));
-        Set(markController, "playerDefenseLine", MarkLine("PlayerDefenseLine", marks.transform, -310, -40, markPrefab));
-        Set(markController, "enemyAttackLine", MarkLine("EnemyAttackLine", marks.transform, 310, 40, markPrefab));
-        Set(markController, "enemyDefenseLine", MarkLine("EnemyDefenseLine", marks.transform, 310, -40, markPrefab));
-        Set(markController, "punchMarkAtkEffectPrefab", atkEffectPrefab);
-        Set(markController, "punchMarkDefEffectPrefab", defEffectPrefab);
-        Set(markController, "punchMarkAttackShootEffectPrefab", shootEffectPrefab);
+        Set(markController, "playerAttackLine", MarkLine("PlayerAttackLine", marks.transform, -310, 40, prefabs.mark));
+        Set(markController, "playerDefenseLine", MarkLine("PlayerDefenseLine", marks.transform, -310, -40, prefabs.mark));
+        Set(markController, "enemyAttackLine", MarkLine("EnemyAttackLine", marks.transform, 310, 40, prefabs.mark));
+        Set(markController, "enemyDefenseLine", MarkLine("EnemyDefenseLine", marks.transform, 310, -40, prefabs.mark));
+        Set(markController, "punchMarkAtkEffectPrefab", prefabs.atkEffect);
+        Set(markController, "punchMarkDefEffectPrefab", prefabs.defEffect);
+        Set(markController, "punchMarkAttackShootEffectPrefab", prefabs.shootEffect);
         Set(markController, "punchMarkEffectParent", UI("MarkEffects", marks.transform, 0, 0, 1200, 200).transform);
 
         // Hits flying at the fighters, with their sound words.
         GameObject attackEffects = UI("AttackEffects", canvas, 0, 0, 1920, 1080);
         var attackEffect = attackEffects.AddComponent<AttackEffectController>();
-        Set(attackEffect, "kakimojiPrefab", kakimojiPrefab);
+        Set(attackEffect, "kakimojiPrefab", prefabs.kakimoji);
         Set(attackEffect, "playerHitPoint", UI("PlayerHitPoint", attackEffects.transform, -560, 0, 10, 10).transform);
         Set(attackEffect, "enemyHitPoint", UI("EnemyHitPoint", attackEffects.transform, 560, 0, 10, 10).transform);
 
         // The player's command area (shown each round, shattered at its end), the typed arrows and
         // the enemy's last command.
         GameObject shatterHolder = UI("CommandAreaFrame", canvas, 0, -330, 1100, 360);
-        GameObject commandArea = UI("CommandAreaPlayer", shatterHolder.transform, 0, 0, 1100, 360, active: false);
+        // The area itself starts active: its panels' arrows must have had Awake (ArrowController
+        // takes its Image there) before the first StartRound resets them, which happens before
+        // StartRound shows the area. In Unity its default state would hold it off screen until "toujou".
+        GameObject commandArea = UI("CommandAreaPlayer", shatterHolder.transform, 0, 0, 1100, 360);
         Img("Panel", commandArea.transform, "command_area", 0, 0, 1100, 360);
         var areaController = commandArea.AddComponent<CommandAreaController>();
         Animator areaAnimator = Anim(commandArea, "Idle");
         areaAnimator.AddClipEvent("toujou", ToujouClip, "OnToujouAnimationEnd");
-        Set(areaController, "commandPanel", commandPanelPrefab);
+        Set(areaController, "commandPanel", prefabs.commandPanel);
         Set(areaController, "normalSkillParent", UI("NormalSkills", commandArea.transform, -150, 0, 760, 340).transform);
         Set(areaController, "specialSkillParent", UI("SpecialSkills", commandArea.transform, 400, 0, 280, 340).transform);
         Set(areaController, "animator", areaAnimator);
@@ -224,7 +211,7 @@ public static class Scenes
         Set(inputController, "animator", Anim(commandInput, "Idle"));
 
         GameObject enemyArea = UI("CommandAreaEnemy", canvas, 560, 280, 500, 120, active: false);
-        Set(enemy, "enemyCommandPanelPrefab", enemyPanelPrefab);
+        Set(enemy, "enemyCommandPanelPrefab", prefabs.enemyPanel);
         Set(enemy, "enemyCommandParent", enemyArea.transform);
 
         Set(commandManager, "allCommands", PlayerCommandList.Instance);
@@ -244,7 +231,9 @@ public static class Scenes
         Set(ensyutu, "KenkaJoutouAnimator", kenkaAnimator);
         Set(ensyutu, "PlayerAnimator", playerIntro);
         Set(ensyutu, "EnemyAnimator", enemyIntro);
-        AnimeEnd(kenka.gameObject, ensyutu.EnsyutuEnd);
+        // Its end also hides the title and the black fade, as the inspector wires GameObject.SetActive(false).
+        GameObject fade = bgFade.gameObject;
+        AnimeEnd(kenka.gameObject, ensyutu.EnsyutuEnd, () => kenka.gameObject.SetActive(false), () => fade.SetActive(false));
 
         TextMeshProUGUI serihu = Text("Serihu", canvas, "「上等だコラァ！ かかってこいや！」", 0, 320, 1000, 80);
 
@@ -267,7 +256,7 @@ public static class Scenes
         GameObject comboResult = UI("ComboResult", resultView.transform, 0, 0, 1200, 800);
         var display = comboResult.AddComponent<ComboResultDisplay>();
         Set(display, "comboListParent", UI("Rows", comboResult.transform, 0, 100, 1000, 500).transform);
-        Set(display, "comboViewPrefab", comboRowPrefab);
+        Set(display, "comboViewPrefab", prefabs.comboRow);
         Text("TotalLabel", comboResult.transform, "TOTAL", -200, -250, 300, 80);
         Set(display, "totalScoreText", Text("Total", comboResult.transform, "0", 100, -250, 300, 80));
         Text("RankLabel", comboResult.transform, "RANK", -200, -340, 300, 80);
@@ -341,7 +330,10 @@ public static class Scenes
 
         GameObject hit = UI(name + "HitEffect", root.transform, 0, 60, 300, 300);
         var hitEffect = hit.AddComponent<HitEffectController>();
-        Set(hitEffect, "effectObject", Img("Effect", hit.transform, "hit_spark", 0, 0, 300, 300).gameObject);
+        // The spark is shown by the "HitEffect" clip in Unity; here it stays hidden.
+        GameObject spark = Img("Effect", hit.transform, "hit_spark", 0, 0, 300, 300).gameObject;
+        spark.SetActive(false);
+        Set(hitEffect, "effectObject", spark);
         Set(hitEffect, "animator", Anim(hit, "Idle"));
 
         GameObject attackEffect = Img(name + "AttackEffect", root.transform, "attack_aura", 0, 0, 560, 680).gameObject;
@@ -374,7 +366,7 @@ public static class Scenes
         GameObject root = UI(name, parent, x, -160, 400, 60);
         var gauge = root.AddComponent<HissatuGuage>();
         Set(gauge, "ｆireImage", Img("Fire", root.transform, "gauge_fire", 0, 0, 420, 80));
-        Set(gauge, "guageImage", Change(Img("Bar", root.transform, null, 0, 0, 400, 40), "gauge_0", "gauge_1", "gauge_max"));
+        Set(gauge, "guageImage", Change(Img("Bar", root.transform, null, 0, 0, 400, 40), "gauge_0", "gauge_1", "gauge_2"));
         Set(gauge, "numberImage", Change(Img("Stock", root.transform, null, x < 0 ? 230 : -230, 0, 50, 50), "stock_1", "stock_2", "stock_3"));
         return gauge;
     }
@@ -435,12 +427,12 @@ public static class Scenes
     }
 
     /// <summary>An AnimeEvent whose end action is wired to the given method, as the inspector would.</summary>
-    private static void AnimeEnd(GameObject go, UnityAction onEnd)
+    private static void AnimeEnd(GameObject go, params UnityAction[] onEnd)
     {
         var animeEvent = go.AddComponent<AnimeEvent>();
         animeEvent.AnimeEndAction = new UnityEvent();
         animeEvent.AnimeCheckAction = new UnityEvent();
-        animeEvent.AnimeEndAction.AddListener(onEnd);
+        foreach (UnityAction action in onEnd) animeEvent.AnimeEndAction.AddListener(action);
     }
 
     /// <summary>A LoseSelectView button centred at the given screen point, with its two hover frames.</summary>
@@ -458,22 +450,56 @@ public static class Scenes
     }
 
     // ------------------------------------------------------------------------------------------
-    // Prefabs
+    // Prefabs: assets outside every scene (Host.CreatePrefab), made once, instantiated by the scripts
     // ------------------------------------------------------------------------------------------
 
-    private static GameObject ArrowPrefab(Transform parent)
+    private sealed class BattlePrefabs
     {
-        Image image = Img("Arrow", parent, null, 0, 0, 40, 40);
-        image.color = new Color(0.5f, 0.5f, 0.5f);
-        Change(image, ArrowSprites);
-        image.gameObject.AddComponent<ArrowController>();
-        return image.gameObject;
+        public GameObject arrow, commandPanel, enemyPanel, commandIcon, mark, atkEffect, defEffect, shootEffect, kakimoji, comboRow;
+    }
+
+    private static BattlePrefabs battlePrefabs;
+
+    /// <summary>The Battle scene's prefabs, made again after Host.Reset has destroyed them.</summary>
+    private static BattlePrefabs Prefabs()
+    {
+        if (battlePrefabs != null && battlePrefabs.arrow) return battlePrefabs;
+        var p = new BattlePrefabs();
+        Image arrow = Img(null, Prefab("Arrow", 40, 40), null, 0, 0, 40, 40, onSelf: true);
+        arrow.color = new Color(0.5f, 0.5f, 0.5f);
+        Change(arrow, ArrowSprites);
+        arrow.gameObject.AddComponent<ArrowController>();
+        p.arrow = arrow.gameObject;
+        p.commandPanel = CommandPanelPrefab("CommandPanel", p.arrow);
+        p.enemyPanel = CommandPanelPrefab("EnemyCommandPanel", p.arrow);
+        p.commandIcon = Prefab("CommandIcon", 100, 90).gameObject;
+        CommandIcon(p.commandIcon);
+        p.mark = Img(null, Prefab("PunchMark", 60, 60), "punch_mark", 0, 0, 60, 60, onSelf: true).gameObject;
+        Img("Flash", p.mark.transform, null, 0, 0, 60, 60);
+        p.atkEffect = Img(null, Prefab("PunchMarkAtkEffect", 80, 80), "effect_atk_break", 0, 0, 80, 80, onSelf: true).gameObject;
+        p.defEffect = Img(null, Prefab("PunchMarkDefEffect", 80, 80), "effect_def_break", 0, 0, 80, 80, onSelf: true).gameObject;
+        p.shootEffect = Img(null, Prefab("PunchMarkShootEffect", 80, 80), "effect_shoot", 0, 0, 80, 80, onSelf: true).gameObject;
+        Image kakimoji = Img(null, Prefab("Kakimoji", 200, 120), null, 0, 0, 200, 120, onSelf: true);
+        var effect = kakimoji.gameObject.AddComponent<KakimojiEffect>();
+        Set(effect, "kakimojiSprites", new[] { Sprite.Placeholder("kakimoji_pachin"), Sprite.Placeholder("kakimoji_bashi"), Sprite.Placeholder("kakimoji_boko") });
+        Set(effect, "targetImage", kakimoji);
+        p.kakimoji = kakimoji.gameObject;
+        p.comboRow = ComboRowPrefab();
+        return battlePrefabs = p;
+    }
+
+    /// <summary>A prefab asset's root with a RectTransform of that size.</summary>
+    private static Transform Prefab(string name, float w, float h)
+    {
+        GameObject go = Host.CreatePrefab(name);
+        go.AddComponent<RectTransform>().sizeDelta = new Vector2(w, h);
+        return go.transform;
     }
 
     /// <summary>A command panel: icons, name, cooldown, arrows, detail label and the greyed-out cover.</summary>
-    private static GameObject CommandPanelPrefab(string name, Transform parent, GameObject arrowPrefab)
+    private static GameObject CommandPanelPrefab(string name, GameObject arrowPrefab)
     {
-        GameObject panel = Img(name, parent, "command_panel", 0, 0, 360, 100).gameObject;
+        GameObject panel = Img(null, Prefab(name, 360, 100), "command_panel", 0, 0, 360, 100, onSelf: true).gameObject;
         var control = panel.AddComponent<CommandPanelControl>();
         GameObject icon = UI("Icon", panel.transform, -130, 0, 100, 90);
         Set(control, "commandIconControl", CommandIcon(icon));
@@ -510,18 +536,9 @@ public static class Scenes
         return icon;
     }
 
-    private static GameObject KakimojiPrefab(Transform parent)
+    private static GameObject ComboRowPrefab()
     {
-        Image image = Img("Kakimoji", parent, null, 0, 0, 200, 120);
-        var effect = image.gameObject.AddComponent<KakimojiEffect>();
-        Set(effect, "kakimojiSprites", new[] { Sprite.Placeholder("kakimoji_pachin"), Sprite.Placeholder("kakimoji_bashi"), Sprite.Placeholder("kakimoji_boko") });
-        Set(effect, "targetImage", image);
-        return image.gameObject;
-    }
-
-    private static GameObject ComboRowPrefab(Transform parent)
-    {
-        GameObject row = UI("ComboRow", parent, 0, 0, 1000, 60);
+        GameObject row = Prefab("ComboRow", 1000, 60).gameObject;
         var view = row.AddComponent<ResultComboViewController>();
         Set(view, "comboName", Text("ComboName", row.transform, "", -250, 0, 480, 60));
         Set(view, "coountX", Text("X", row.transform, "×", 60, 0, 40, 60).gameObject);
@@ -556,9 +573,10 @@ public static class Scenes
         return go;
     }
 
-    private static Image Img(string name, Transform parent, string sprite, float x, float y, float w, float h)
+    /// <summary>An image on a new child (or, onSelf, on the given object itself).</summary>
+    private static Image Img(string name, Transform parent, string sprite, float x, float y, float w, float h, bool onSelf = false)
     {
-        Image image = UI(name, parent, x, y, w, h).AddComponent<Image>();
+        Image image = (onSelf ? parent.gameObject : UI(name, parent, x, y, w, h)).AddComponent<Image>();
         if (sprite != null) image.sprite = Sprite.Placeholder(sprite);
         return image;
     }
