@@ -29,21 +29,14 @@ public class AttackEffectController : MonoBehaviour
         System.Action<int> onEnemyHit,
         System.Action<int> onPlayerHit)
     {
-        StartCoroutine(FireCoroutine(playerHits, enemyHits, onComplete, onPlayerFire, onEnemyFire, onEnemyHit, onPlayerHit));
-    }
+        StartCoroutine(Fire());
 
-    private IEnumerator FireCoroutine(
-        List<PunchAttackHit> playerHits,
-        List<PunchAttackHit> enemyHits,
-        System.Action onComplete,
-        System.Action onPlayerFire,
-        System.Action onEnemyFire,
-        System.Action<int> onEnemyHit,
-        System.Action<int> onPlayerHit)
-    {
-        yield return FireHits(playerHits, onPlayerFire, onEnemyHit, enemyHitPoint);
-        yield return FireHits(enemyHits, onEnemyFire, onPlayerHit, playerHitPoint);
-        onComplete?.Invoke();
+        IEnumerator Fire()
+        {
+            yield return FireHits(playerHits, onPlayerFire, onEnemyHit, enemyHitPoint);
+            yield return FireHits(enemyHits, onEnemyFire, onPlayerHit, playerHitPoint);
+            onComplete?.Invoke();
+        }
     }
 
     private IEnumerator FireHits(List<PunchAttackHit> hits, System.Action onFire, System.Action<int> onHit, Transform hitPoint)
