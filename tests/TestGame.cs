@@ -71,3 +71,83 @@ public static class TestGame
         throw new ArgumentException($"{target.GetType().Name} has no field '{fieldName}'");
     }
 }
+
+/// <summary>Shared steps and screen reads of the job tests (tests/*JobTests.cs).</summary>
+public static class Play
+{
+    /// <summary>An object by path: the first name anywhere, each next name anywhere under the one before.</summary>
+    public static GameObject Go(string path)
+    {
+        string[] names = path.Split('/');
+        GameObject go = Host.Find(names[0]);
+        for (int i = 1; i < names.Length && go is not null; i++) go = Below(go.transform, names[i]);
+        return go ?? throw new ArgumentException($"no object '{path}'");
+    }
+
+    /// <summary>The first object of that name under t, at any depth.</summary>
+    public static GameObject Below(Transform t, string name)
+    {
+        foreach (Transform child in t)
+            if (child.gameObject.name == name) return child.gameObject;
+        foreach (Transform child in t)
+            if (Below(child, name) is GameObject found) return found;
+        return null;
+    }
+
+    public const KeyCode Up = KeyCode.UpArrow, Down = KeyCode.DownArrow, Left = KeyCode.LeftArrow, Right = KeyCode.RightArrow;
+
+    // The arrows of player 1's commands (PlayerCommandList.json).
+    public static readonly KeyCode[] Jab = { Right, Right }, Straight = { Left, Right, Right },
+        LowKick = { Down, Right, Down, Right }, Guard = { Down, Down }, Kiai = { Up, Down, Up },
+        Senpuuken = { Up, Up, Down, Down }, Tekken = { Left, Right, Left, Right, Up };
+
+    public static T Get<T>(string path) where T : Component => Go(path).GetComponent<T>();
+    public static bool Shown(string path) => Go(path).activeInHierarchy;
+    public static string Sprite(string path) => Get<UnityEngine.UI.Image>(path).sprite?.name;
+    public static string Text(string path) => Get<TMPro.TextMeshProUGUI>(path).text;
+
+    public static PlayerAttackControll Hero => TestGame.Find<PlayerAttackControll>("Player");
+    public static YankeeAttackCycle Rival => TestGame.Find<YankeeAttackCycle>("Enemy");
+
+    /// <summary>The player's command panel that shows the skill of that title.</summary>
+    public static GameObject Panel(string title)
+    {
+        foreach (string area in new[] { "NormalSkills", "SpecialSkills" })
+            foreach (Transform panel in Go(area).transform)
+                if (Title(panel) == title) return panel.gameObject;
+        throw new ArgumentException($"no panel '{title}'");
+    }
+
+    /// <summary>Titles of the panels under NormalSkills or SpecialSkills, in order, space-separated.</summary>
+    public static string Panels(string area)
+    {
+        var titles = new System.Collections.Generic.List<string>();
+        foreach (Transform panel in Go(area).transform) titles.Add(Title(panel));
+        return string.Join(" ", titles);
+    }
+
+    private static string Title(Transform panel) => Below(panel, "SkillName").GetComponent<TMPro.TextMeshProUGUI>().text;
+
+    /// <summary>A part of the player's command panel of that title (SkillName, RecastTime, Arrows, NotActive...).</summary>
+    public static GameObject PanelPart(string title, string part) => Below(Panel(title).transform, part);
+
+    /// <summary>The panel is greyed out (its NotActive cover shows).</summary>
+    public static bool Greyed(string title) => PanelPart(title, "NotActive").activeSelf;
+
+    /// <summary>Types a command's arrows, then waits out the 1 s pause that follows a success.</summary>
+    public static void Use(params KeyCode[] keys)
+    {
+        TestGame.Type(keys);
+        Host.Run(1.1f);
+    }
+
+    /// <summary>Steps frames until done() holds; fails after maxSeconds.</summary>
+    public static void RunUntil(Func<bool> done, float maxSeconds, string what)
+    {
+        for (float t = 0; !done(); t += TestGame.Frame)
+        {
+            Assert.True(t < maxSeconds, $"{what} did not happen within {maxSeconds} s");
+            Host.Step(TestGame.Frame);
+        }
+    }
+}
