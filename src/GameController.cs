@@ -596,8 +596,8 @@ public class GameController : MonoBehaviour
                 // 演出終了後にゲーム終了判定（Win/Loseコールバック）を再開
                 playerCommandControll.SetDeferDeathCallback(false);
                 yankeeAttackCycle.SetDeferDeathCallback(false);
-                playerCommandControll.FlushPendingDeathCallback();
                 yankeeAttackCycle.FlushPendingDeathCallback();
+                playerCommandControll.FlushPendingDeathCallback();
             }
             else if (damageToEnemy > 0 || damageToPlayer > 0)
             {

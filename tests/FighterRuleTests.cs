@@ -52,6 +52,26 @@ public class FighterRuleTests
         Assert.True(loseView.activeSelf);
     }
 
+    [Fact]
+    public void DoubleKnockoutAtRoundEndIsAWin()
+    {
+        StartRound();
+        var player = Find<PlayerAttackControll>("Player");
+        var enemy = Find<YankeeAttackCycle>("Enemy");
+        enemy.SetActionActive(false);
+        enemy.SetKonjouStock(0);
+        player.TakeDamage(19);
+        enemy.TakeDamage(15);
+        player.AccumulateSkillValues(3, 0); // the enemy guarded 2 as the round opened
+        enemy.AccumulateSkillValues(1, 0);
+
+        // Both last hits land while the deaths are held; the round end then judges the enemy's first.
+        Host.Run(Scenes.BattleDuration + 5f);
+        Assert.True(player.IsDead() && enemy.IsDead());
+        Assert.True(Host.Find("WinView").activeSelf);
+        Assert.False(Host.Find("LoseView").activeSelf);
+    }
+
     [Theory]
     [InlineData(false, "aoi_low_damage", "aoi_low_normal", "aoi_low_damage")]
     [InlineData(true, "aoi_middle_damage", "aoi_middle_normal", "aoi_low_damage")]
