@@ -144,7 +144,7 @@ namespace UnityEngine
 
         internal void Fill(object target, JsonElement json, string where = null)
         {
-            foreach (FieldInfo field in SerializedFields(target.GetType()))
+            foreach (FieldInfo field in Cloner.SerializedFields(target.GetType()))
                 if (json.TryGetProperty(field.Name, out JsonElement value))
                     field.SetValue(target, Read(value, field.FieldType, where == null ? field.Name : where + "." + field.Name));
         }
@@ -225,25 +225,6 @@ namespace UnityEngine
             if (json.ValueKind != kind)
                 throw new FormatException($"{file}: field {where}: expected a JSON {kind}, got {json.ValueKind}");
         }
-
-        /// <summary>The fields Unity serializes on an object of this type, most derived class first.</summary>
-        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
-        {
-            for (Type t = type; t != null && t != typeof(ScriptableObject) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && IsSerializableType(f.FieldType))
-                        yield return f;
-        }
-
-        private static bool IsSerializableType(Type type)
-        {
-            if (type.IsArray) return type.GetArrayRank() == 1 && IsSerializableElement(type.GetElementType());
-            if (IsList(type)) return IsSerializableElement(type.GetGenericArguments()[0]);
-            return IsSerializableElement(type);
-        }
-
-        private static bool IsSerializableElement(Type type) =>
-            type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type) || IsSerializableClass(type);
 
         private static bool IsSerializableClass(Type type) =>
             type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(object).Assembly && !type.IsAbstract && !type.IsGenericType
