@@ -99,11 +99,22 @@ public static class Scenes
         Set(state, "activeColor", Color.red);
 
         GameObject tabs = UI("SaveLoadTabs", canvas, 0, 0, 1920, 1080);
-        SaveLoadTab("Tab1", tabs.transform, Tab1At, "1");
-        SaveLoadTab("Tab2", tabs.transform, Tab2At, "2");
+        SaveLoadPageTab[] pageTabs =
+        {
+            SaveLoadTab("Tab1", tabs.transform, Tab1At, "1"),
+            SaveLoadTab("Tab2", tabs.transform, Tab2At, "2"),
+        };
+        // The save/load menu's part: a click on a tab selects its page and deselects the others.
+        foreach (SaveLoadPageTab tab in pageTabs)
+        {
+            tab.Button.onClick.AddListener(() =>
+            {
+                foreach (SaveLoadPageTab other in pageTabs) other.SetSelected(other == tab);
+            });
+        }
     }
 
-    private static void SaveLoadTab(string name, Transform parent, Vector2 screen, string label)
+    private static SaveLoadPageTab SaveLoadTab(string name, Transform parent, Vector2 screen, string label)
     {
         Image image = Img(name, parent, "tab_off", screen.x - 960, screen.y - 540, 160, 60);
         var tab = image.gameObject.AddComponent<SaveLoadPageTab>();
@@ -113,6 +124,7 @@ public static class Scenes
         Set(tab, "onSprite", Sprite.Placeholder("tab_on"));
         Set(tab, "setSprite", Sprite.Placeholder("tab_set"));
         Text("Label", image.transform, label, 0, 0, 160, 60);
+        return tab;
     }
 
     // ------------------------------------------------------------------------------------------

@@ -1,5 +1,6 @@
 // The jobs that join the battle to Naninovel's story side: the sound through its audio, the background
-// and crowd from its variables, the auto/skip indicators from its script player, the save/load tabs.
+// and crowd from its variables, the auto/skip indicators from its script player, the save/load tabs
+// and their selection.
 using System.Linq;
 using Naninovel;
 using UnityEngine;
@@ -57,7 +58,7 @@ public class StoryJobTests
     }
 
     [Fact]
-    public void AutoAndSkipIndicatorsFollowTheScriptPlayerAndTabsLightOnHover()
+    public void AutoAndSkipIndicatorsFollowTheScriptPlayerAndTabsLightOnHoverAndSelectOnClick()
     {
         // Skip on from the story: the battle's indicator shows it, then the battle turns skip off.
         Boot();
@@ -79,12 +80,24 @@ public class StoryJobTests
         Host.Run(0.2f);
         Assert.Equal(Color.white, Get<UnityEngine.UI.Image>("AutoButton").color);
 
+        // Moves the mouse to a tab (clicking there if asked) and checks both tabs' sprites.
+        void Pointer(Vector2 at, bool click, (string, string) tabs)
+        {
+            Host.SetMousePosition(at.x, at.y);
+            if (click) Host.Click();
+            Host.Step(Frame);
+            Assert.Equal(tabs, (Sprite("Tab1"), Sprite("Tab2")));
+        }
+
         // A save/load tab lights under the mouse and goes back when it leaves.
-        Host.SetMousePosition(Scenes.Tab1At.x, Scenes.Tab1At.y);
-        Host.Step(Frame);
-        Assert.Equal(("tab_on", "tab_off"), (Sprite("Tab1"), Sprite("Tab2")));
-        Host.SetMousePosition(Scenes.Tab2At.x, Scenes.Tab2At.y);
-        Host.Step(Frame);
-        Assert.Equal(("tab_off", "tab_on"), (Sprite("Tab1"), Sprite("Tab2")));
+        Pointer(Scenes.Tab1At, false, ("tab_on", "tab_off"));
+        Pointer(Scenes.Tab2At, false, ("tab_off", "tab_on"));
+
+        // A click selects a tab's page: it keeps the set sprite while the mouse leaves and comes back,
+        // the other tab still lights, and a click on that one takes the selection over.
+        Pointer(Scenes.Tab2At, true, ("tab_off", "tab_set"));
+        Pointer(Scenes.Tab1At, false, ("tab_on", "tab_set"));
+        Pointer(Scenes.Tab2At, false, ("tab_off", "tab_set"));
+        Pointer(Scenes.Tab1At, true, ("tab_set", "tab_off"));
     }
 }
