@@ -64,9 +64,7 @@ public static class Scenes
     {
         new GameObject("AdvController").AddComponent<AdvController>();
 
-        GameObject fence = UI("HensenFence", null, 0, 0, 1920, 1080);
-        fence.transform.position = new Vector3(960, 540, 0);
-        fence.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+        GameObject fence = MakeCanvas("HensenFence").gameObject;
         Img("Fence", fence.transform, "fence", 0, 0, 1920, 1080);
         Animator animator = Anim(fence, "Opened");
         animator.AddClipEvent("close", FenceClip, "CloseEnd");

@@ -3,12 +3,12 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Inspector;
 using static Play;
 using static TestGame;
 
 public class BattleJobTests
 {
-    private static bool InputOpen => Get<bool>(Find<CommandManager>("CommandManager"), "inputActive");
     private static int Count(string sfx) => Audio.PlayedSfx.Count(s => s == sfx);
 
     /// <summary>The cooldown a panel shows, or null while its timer is hidden.</summary>
@@ -48,9 +48,9 @@ public class BattleJobTests
         Assert.False(Shown("KenkaJoutou"));
         Assert.Equal(1, Count("GONG"));
         Assert.Equal("toujou", Get<Animator>("CommandAreaPlayer").CurrentState);
-        Assert.False(InputOpen);
+        Assert.False(InputActive);
         Host.Run(0.5f);
-        Assert.True(InputOpen);
+        Assert.True(InputActive);
     }
 
     [Fact]
@@ -169,9 +169,9 @@ public class BattleJobTests
         Assert.Equal(("8", "2"), (Text("PlayerKougekichi/ATK"), Text("PlayerKougekichi/DEF")));
 
         Host.Run(timeUp - 0.05f - Time.time);
-        Assert.True(InputOpen);
+        Assert.True(InputActive);
         Host.Run(0.1f);
-        Assert.False(InputOpen);
+        Assert.False(InputActive);
         Type(Right, Right);
         Assert.Equal(8, Hero.GetAccumulatedAttack());
         Assert.Equal("TIMEUP", Audio.PlayedSfx.Last());
@@ -209,6 +209,6 @@ public class BattleJobTests
         Assert.Equal(0, Get<PunchMarkLine>("PlayerAttackLine").CurrentValue);
         Assert.True(Shown("CommandAreaPlayer"));
         Host.Run(0.5f);
-        Assert.True(InputOpen);
+        Assert.True(InputActive);
     }
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Inspector;
 using static TestGame;
 
 public class CommandRuleTests
@@ -16,7 +17,6 @@ public class CommandRuleTests
 
     private static bool[] GreyedAll() => Enumerable.Range(0, 7).Select(Greyed).ToArray();
 
-    private static bool InputActive => Get<bool>(Find<CommandManager>("CommandManager"), "inputActive");
 
     [Fact]
     public void SkillSetFiltersCommandsAndSpecialsStopAtTwo()

@@ -4,6 +4,7 @@ using System.Linq;
 using Naninovel.UI;
 using UnityEngine;
 using Xunit;
+using static Inspector;
 using static Play;
 using static TestGame;
 

@@ -5,6 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Inspector;
 using static TestGame;
 
 public class MarkRuleTests

@@ -5,6 +5,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Inspector;
 using static TestGame;
 
 public class ResultRuleTests

@@ -2,7 +2,6 @@
 // and read what the game shows or logs. Host state is static, so tests run one at a time.
 using System;
 using System.IO;
-using System.Reflection;
 using Naninovel;
 using UnityEngine;
 using Xunit;
@@ -60,16 +59,8 @@ public static class TestGame
     /// <summary>Everything logged since Boot.</summary>
     public static string Log => log.ToString();
 
-    /// <summary>A private field's value, read as the inspector shows it.</summary>
-    public static T Get<T>(object target, string fieldName)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(target);
-        }
-        throw new ArgumentException($"{target.GetType().Name} has no field '{fieldName}'");
-    }
+    /// <summary>Whether CommandManager takes the player's arrow keys.</summary>
+    public static bool InputActive => Inspector.Get<bool>(Find<CommandManager>("CommandManager"), "inputActive");
 }
 
 /// <summary>Shared steps and screen reads of the job tests (tests/*JobTests.cs).</summary>

@@ -198,13 +198,16 @@ namespace UnityEngine
         /// <summary>The tree under go became inactive: its coroutines stop and OnDisable is sent.</summary>
         internal static void Deactivate(GameObject go)
         {
-            foreach (Component c in go.components.ToArray())
-            {
-                if (c is MonoBehaviour mb) mb.StopAllRoutines();
-                if (c is Behaviour b) b.SendDisable();
-            }
+            foreach (Component c in go.components.ToArray()) Disable(c);
             foreach (Transform child in go.transform.children.ToArray())
                 if (child.go.activeSelfField) Deactivate(child.go);
+        }
+
+        /// <summary>A component goes out of play: its coroutines stop and OnDisable is sent.</summary>
+        private static void Disable(Component c)
+        {
+            if (c is MonoBehaviour mb) mb.StopAllRoutines();
+            if (c is Behaviour b) b.SendDisable();
         }
 
         internal static void QueueStart(MonoBehaviour behaviour)
@@ -228,11 +231,7 @@ namespace UnityEngine
                     var tree = new List<GameObject>();
                     Collect(go, tree);
                     foreach (GameObject g in tree)
-                        foreach (Component c in g.components.ToArray())
-                        {
-                            if (c is MonoBehaviour mb) mb.StopAllRoutines();
-                            if (c is Behaviour b) b.SendDisable();
-                        }
+                        foreach (Component c in g.components.ToArray()) Disable(c);
                     foreach (GameObject g in tree)
                         foreach (Component c in g.components.ToArray())
                             if (c is Behaviour b && b.awoken && !b.isDestroyed) b.SendOnDestroy();
@@ -248,12 +247,8 @@ namespace UnityEngine
                     Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
                     break;
                 case Component component:
-                    if (component is MonoBehaviour behaviourScript) behaviourScript.StopAllRoutines();
-                    if (component is Behaviour behaviour)
-                    {
-                        behaviour.SendDisable();
-                        if (behaviour.awoken) behaviour.SendOnDestroy();
-                    }
+                    Disable(component);
+                    if (component is Behaviour behaviour && behaviour.awoken) behaviour.SendOnDestroy();
                     component.go.components.Remove(component);
                     component.isDestroyed = true;
                     break;
