@@ -251,8 +251,9 @@ public class ComboTracker
 
         for (int i = 0; i < comboDataList.combos.Length; i++)
         {
-            // Every combo entry is read here with no null check, unlike the loops above. Example:
-            // score 150 completed 3 times adds 450.
+            // Empty entries are skipped, as in the loops above. Example: score 150 completed 3 times
+            // adds 450.
+            if (comboDataList.combos[i] == null) continue;
             totalScore += comboDataList.combos[i].score * comboCompletionCount[i];
         }
 

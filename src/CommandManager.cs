@@ -120,6 +120,9 @@ public class CommandManager : MonoBehaviour
     // コマンド初期化 (CharacterSkillSetフィルタリング)
     public void InitializeCommands()
     {
+        // A rebuild first removes the panels of the previous list, so states and panels stay
+        // aligned.
+        for (int i = commandStates.Count - 1; i >= 0; i--) commandAreaController.RemovePanel(i);
         commandStates.Clear();
         int specialMoveCount = 0;
 

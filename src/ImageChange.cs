@@ -67,7 +67,7 @@ public class ImageChange : MonoBehaviour
             return;
         }
         // Clears the timed-change flag, so a later SetSprite call ends a pending revert;
-        // ChangeFace sets the flag before calling this.
+        // ChangeFace sets the flag after calling this.
         change = false;
         image.sprite = itemSpriteList[index];
     }
@@ -127,7 +127,8 @@ public class ImageChange : MonoBehaviour
     public void ChangeFace(int faceIndex, bool changeTimeSet = true)
     {
         // With changeTimeSet the face reverts to sprite 0 after the delay; without it the new face
-        // stays.
+        // stays. The sprite is set first, since SetSprite clears the flag.
+        SetSprite(faceIndex);
         if (changeTimeSet)
         {
             change = true;
@@ -137,6 +138,5 @@ public class ImageChange : MonoBehaviour
         {
             change = false;
         }
-        SetSprite(faceIndex);
     }
 }

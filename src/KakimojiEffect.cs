@@ -23,12 +23,14 @@ public class KakimojiEffect : MonoBehaviour
 
     private float timer;
     private bool isDisplaying;
+    private Vector3 baseScale;
 
     private void Awake()
     {
         // Falls back to an Image on this object; the image starts hidden until a Show call.
         if (targetImage == null) targetImage = GetComponent<Image>();
         if (targetImage != null) targetImage.enabled = false;
+        baseScale = transform.localScale;
     }
 
     private void Update()
@@ -138,12 +140,12 @@ public class KakimojiEffect : MonoBehaviour
         float scaleMultiplier = isLargeAttack ? largeAttackScaleMultiplier : smallAttackScaleMultiplier;
         Color attackColor     = isLargeAttack ? largeAttackColor        : smallAttackColor;
 
-        // Multiplies the current scale, which is not reset here, so repeated large shows compound:
-        // two give 1.45 × 1.45 ≈ 2.10.
+        // Multiplies the scale the object woke with, so repeated shows do not compound: two large
+        // shows both give 1.45.
         transform.localScale = new Vector3(
-            transform.localScale.x * scaleMultiplier,
-            transform.localScale.y * scaleMultiplier,
-            transform.localScale.z
+            baseScale.x * scaleMultiplier,
+            baseScale.y * scaleMultiplier,
+            baseScale.z
         );
 
         if (targetImage != null)

@@ -17,6 +17,8 @@ public class PlayerAttackControll : BattleCharacterBase
     [SerializeField]
     private KougekiChiController kougekichiController;
 
+    private Coroutine hideEffectCoroutine;  // 表示中エフェクトの非表示タイマー
+
     // ゲーム更新処理
     void Update()
     {
@@ -96,15 +98,15 @@ public class PlayerAttackControll : BattleCharacterBase
             AttackEffect.SetActive(true);
             AttackHukidashi.SetActive(true);
             // 一定時間後にエフェクトを非表示
-            StartCoroutine(HideEffectAfterDelay(1.0f));
+            if (hideEffectCoroutine != null) StopCoroutine(hideEffectCoroutine);
+            hideEffectCoroutine = StartCoroutine(HideEffectAfterDelay(1.0f));
         }
     }
 
     // 指定秒数後にエフェクトを非表示にするコルーチン
     private IEnumerator HideEffectAfterDelay(float delay)
     {
-        // A new use before this delay ends starts another timer; the first timer to finish hides
-        // the effect.
+        // A new use before this delay ends stops this timer and starts its own.
         yield return new WaitForSeconds(delay);
         if (AttackEffect != null)
         {

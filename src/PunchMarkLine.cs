@@ -220,16 +220,16 @@ public class PunchMarkLine : MonoBehaviour
     public int RemoveSmallMarks(int count, List<PunchMarkRemoveResult> results)
     {
         int removed = RemoveMarks(SMALL_VALUE, count, results);
-        // After a removal the target is snapped to what remains, so a later SetTargetValue adds
-        // only the difference.
-        targetValue = CurrentValue;
+        // After a removal the target drops by what was removed, so adds still queued keep their
+        // share and a later SetTargetValue adds only the difference.
+        targetValue -= removed * SMALL_VALUE;
         return removed;
     }
 
     public int RemoveLargeMarks(int count, List<PunchMarkRemoveResult> results)
     {
         int removed = RemoveMarks(LARGE_VALUE, count, results);
-        targetValue = CurrentValue;
+        targetValue -= removed * LARGE_VALUE;
         return removed;
     }
 
@@ -354,9 +354,9 @@ public class PunchMarkLine : MonoBehaviour
             }
         }
 
-        targetValue = CurrentValue;
         if (results.Count > 0)
         {
+            targetValue -= results[0].value;
             result = results[0];
             return true;
         }

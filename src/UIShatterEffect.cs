@@ -122,8 +122,8 @@ public class UIShatterEffect : MonoBehaviour
                 fragRT.sizeDelta = new Vector2(fragW, fragH);
 
                 // ターゲット内のローカル位置を計算
-                float localX = targetRect.position.x - targetSize.x * targetRect.pivot.x + fragW * (i + 0.5f);
-                float localY = targetRect.position.y - targetSize.y * targetRect.pivot.y + fragH * (j + 0.5f);
+                float localX = worldCorners[0].x + (worldCorners[2].x - worldCorners[0].x) * (i + 0.5f) / gridX;
+                float localY = worldCorners[0].y + (worldCorners[2].y - worldCorners[0].y) * (j + 0.5f) / gridY;
                 fragRT.position = new Vector3(localX, localY, 0);
 
                 // テクスチャの該当領域
@@ -198,6 +198,7 @@ public class UIShatterEffect : MonoBehaviour
         }
 
         // 9. クリーンアップ
+        foreach (Fragment f in fragments) Destroy(f.image.sprite);
         Destroy(container);
         Destroy(cropped);
         // The target is left inactive; callers must reactivate it if needed.

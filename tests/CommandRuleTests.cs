@@ -38,6 +38,12 @@ public class CommandRuleTests
             .Select(t => Get<TMPro.TextMeshProUGUI>(t.GetComponent<CommandPanelControl>(), "skillName").text).ToArray();
         Assert.Equal(new[] { "ジャブ", "ストレート", "ローキック", "ガード", "気合い" }, Panels("NormalSkills"));
         Assert.Equal(new[] { "旋風拳", "鉄拳制裁" }, Panels("SpecialSkills"));
+
+        // Building the list again (without the third) replaces the panels.
+        Find<CommandManager>("CommandManager").InitializeCommands();
+        Host.Step(Frame);
+        Assert.Equal(new[] { "ジャブ", "ストレート", "ローキック", "ガード", "気合い" }, Panels("NormalSkills"));
+        Assert.Equal(new[] { "旋風拳", "鉄拳制裁" }, Panels("SpecialSkills"));
     }
 
     [Fact]

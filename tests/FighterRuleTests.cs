@@ -136,6 +136,17 @@ public class FighterRuleTests
     }
 
     [Fact]
+    public void TimedFaceChangeGoesBackToTheFirstSprite()
+    {
+        BootPlayer();
+        Get<ImageChange>(Find<HissatuGuage>("PlayerHissatu"), "numberImage").ChangeFace(2);
+        Host.Run(0.4f);
+        Assert.Equal("stock_3", Play.Sprite("Canvas/HUD/PlayerHissatu/Stock"));
+        Host.Run(0.2f);
+        Assert.Equal("stock_1", Play.Sprite("Canvas/HUD/PlayerHissatu/Stock"));
+    }
+
+    [Fact]
     public void TimeGaugeFillsLineSegmentsAndCircle()
     {
         BootPlayer();

@@ -41,6 +41,15 @@ public class MarkRuleTests
         Assert.Equal(5, removed.Single().value);
         Assert.Equal((0, 5), Marks(line)); // the large one's 3 left over join the 2 small
         Assert.Equal(5, Host.Find("PlayerAttackLine").transform.childCount);
+
+        // A removal while adds are still coming lowers the target with the row: 10 asked, 1 taken
+        // at once, and asking for the 9 left adds nothing more.
+        line.SetTargetValue(0);
+        line.SetTargetValue(10);
+        line.RemoveSmallMarks(1, null);
+        line.SetTargetValue(9);
+        Host.Run(1f);
+        Assert.Equal(9, line.CurrentValue);
     }
 
     [Fact]
@@ -85,6 +94,7 @@ public class MarkRuleTests
         effect.ShowRandomAndDestroy(false);
         Assert.True(image.enabled);
         Assert.Equal(Color.white, image.color);
+        Assert.Equal(1f, word.transform.localScale.x, 4); // each show scales from the word's own size
         Host.Run(0.55f);
         Assert.True(word == null);
     }
@@ -94,9 +104,17 @@ public class MarkRuleTests
     {
         Boot();
         bool done = false;
+        // A scaled target: the pieces still start on it (one piece's centre per cell of 6 x 4).
+        var target = (RectTransform)Host.Find("CommandAreaPlayer").transform;
+        target.localScale = new Vector3(0.5f, 0.5f, 1f);
+        var corners = new Vector3[4];
+        target.GetWorldCorners(corners);
         Find<UIShatterEffect>("CommandAreaFrame").Shatter(() => done = true);
 
-        Host.Step(Frame);
+        Host.Step(0f); // the pieces are made at the frame's end and do not move yet
+        Vector3 first = Host.Find("ShatterFragments").transform.GetChild(0).position;
+        Assert.Equal(corners[0].x + (corners[2].x - corners[0].x) / 12, first.x, 2);
+        Assert.Equal(corners[0].y + (corners[2].y - corners[0].y) / 8, first.y, 2);
         Assert.False(Host.Find("CommandAreaPlayer").activeSelf);
         Assert.Contains("GlassBreak", Audio.PlayedSfx);
         Assert.Equal(24, Host.Find("ShatterFragments").transform.childCount);

@@ -47,6 +47,13 @@ public class ResultRuleTests
         Assert.Equal(new[] { ("ワンツー", 2), ("旋風コンボ", 1) },
             tracker.GetResults().Select(r => (r.comboData.comboName, r.completionCount)));
         Assert.Equal(700, tracker.GetTotalScore());
+
+        // An empty slot in a combo list is skipped by the score as by the rest.
+        var withGap = ScriptableObject.CreateInstance<ComboDataList>();
+        withGap.combos = new ComboData[] { null, Get<ComboDataList>(tracker, "comboDataList").combos[0] };
+        tracker.Initialize(withGap, Get<CharacterSkillSet>(tracker, "skillSet"));
+        Use(tracker, 1, 2);
+        Assert.Equal(150, tracker.GetTotalScore());
     }
 
     [Fact]

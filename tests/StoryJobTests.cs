@@ -24,6 +24,15 @@ public class StoryJobTests
         Host.Step(Frame);
         Assert.Equal("BattleMohican", Audio.PlayingBgm);
 
+        // The same for the story scene: its queued script plays once the engine is up.
+        Engine.Reset();
+        AdvController.Instance.ReqestAdv("ep1_after_battle");
+        Host.LoadSceneNow(Scenes.Adv);
+        Host.Run(0.5f);
+        Engine.Initialize();
+        Host.Step(Frame);
+        Assert.Equal("ep1_after_battle", Engine.GetService<IScriptPlayer>().PlayedScriptName);
+
         // With the engine up from the start: 102's BGM plays from the first frame to the end of
         // the battle (idle against 102 is a loss), and every effect reaches Naninovel's audio.
         StartBattle("BattlePlayerNo", 1, "BattleEnemyNo", 102);
