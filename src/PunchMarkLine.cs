@@ -307,9 +307,10 @@ public class PunchMarkLine : MonoBehaviour
             yield return null;
         }
 
-        // Rebuilding the layout here keeps movement made by the lerp from persisting.
+        // Rebuilding the layout here keeps movement made by the lerp from persisting. The target
+        // drops by what was consumed, as after the other removals.
         ForceLayout();
-        targetValue = CurrentValue;
+        targetValue -= consumeValue;
     }
 
     /// <summary>
