@@ -82,8 +82,8 @@ public class CommandPanelControl : MonoBehaviour
         int seconds = (int)recastTimer;
         // Example: 3.456 seconds is shown as "03:45"; the fraction is cut to hundredths, not
         // rounded.
-        int milliseconds = (int)((recastTimer - seconds) * 100);
-        recastTime.text = seconds.ToString().PadLeft(2, '0') + ":" + milliseconds.ToString().PadLeft(2, '0');
+        int hundredths = (int)((recastTimer - seconds) * 100);
+        recastTime.text = seconds.ToString().PadLeft(2, '0') + ":" + hundredths.ToString().PadLeft(2, '0');
     }
 
     // 矢印ヒット状態設定

@@ -264,12 +264,12 @@ public class YankeeAttackCycle : BattleCharacterBase
             AttackEffect.SetActive(true); // エフェクトオブジェクトを表示
             AttackHukidashi.SetActive(true); // 吹き出し
             // Each skill starts its own one-second timer to hide the effect and balloon again.
-            StartCoroutine(DisableEngineSound()); // 数秒後にエフェクトオブジェクトを非表示にする
+            StartCoroutine(HideAttackEffect()); // 数秒後にエフェクトオブジェクトを非表示にする
         }
     }
 
     // 攻撃エフェクトオブジェクトを非表示にする処理
-    private IEnumerator DisableEngineSound()
+    private IEnumerator HideAttackEffect()
     {
         yield return new WaitForSeconds(1.0f); // 指定時間待機（例：1秒後に非表示）
         if (AttackEffect != null)
