@@ -243,7 +243,7 @@ public abstract class BattleCharacterBase : MonoBehaviour
     public float GetHPRatio()
     {
         if (maxHP <= 0) return 0f;
-        return (float)currentHP / (float)maxHP;
+        return (float)currentHP / maxHP;
     }
 
     /// <summary>
@@ -277,7 +277,7 @@ public abstract class BattleCharacterBase : MonoBehaviour
         Debug.Log($"[TakeDamage] {gameObject.name} - ダメージ:{damage}, HP:{oldHP}→{currentHP}");
 
         // HP割合を計算して通知
-        float hpRatio = (float)currentHP / (float)maxHP;
+        float hpRatio = (float)currentHP / maxHP;
 
         // HPを更新
         if (hpGuage != null)
@@ -331,7 +331,7 @@ public abstract class BattleCharacterBase : MonoBehaviour
         if (currentHP > maxHP) currentHP = maxHP;
 
         // HP割合を計算して通知
-        float hpRatio = (float)currentHP / (float)maxHP;
+        float hpRatio = (float)currentHP / maxHP;
 
         // HPを更新
         if (hpGuage != null)

@@ -391,7 +391,7 @@ public class CommandManager : MonoBehaviour
     {
         // A locked manager ignores requests to enable input but still accepts requests to disable
         // it.
-        if (inputLocked & flag == true)
+        if (inputLocked && flag)
         {
             return;
         }

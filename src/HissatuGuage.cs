@@ -60,7 +60,7 @@ public class HissatuGuage : MonoBehaviour
         guageImage.SetSprite(hissatuNum);
         // Example: value 50 with maxValue 100 fills half the bar; with maxValue 0 the result is
         // not a number.
-        float fillAmount = (float)value / (float)maxValue;
+        float fillAmount = (float)value / maxValue;
         guageImage.image.fillAmount = fillAmount;
     }
 

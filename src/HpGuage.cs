@@ -42,7 +42,6 @@ public class HpGuage : MonoBehaviour
             {
                 nowParam -= changeAmount;
             }
-            ;
             SetFill(nowParam);
         }
     }
