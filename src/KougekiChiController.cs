@@ -12,7 +12,7 @@ public class KougekiChiController : MonoBehaviour
     [SerializeField] private GameObject commandIconPrefab;
     [SerializeField] private Transform skillIconPanel;
     
-    // ✅ スキルアイコンのリストを管理
+    // スキルアイコンのリストを管理
     private List<GameObject> skillIcons = new List<GameObject>();
     
     [SerializeField] private Animator animatorATK;
@@ -198,7 +198,7 @@ public class KougekiChiController : MonoBehaviour
                 GetTextValue(defenseText)));
     }
     
-    // ✅ 成功したスキルを追加
+    // 成功したスキルを追加
     public void AddSuccessfulSkill(int skillId)
     {
         // Without a prefab or a parent panel there is nowhere to show icons, so the skill is
@@ -238,7 +238,7 @@ public class KougekiChiController : MonoBehaviour
         skillIcons.Add(iconObj);
     }
     
-    // ✅ すべてのスキルアイコンをクリア
+    // すべてのスキルアイコンをクリア
     public void ClearSuccessfulSkills()
     {
         foreach (GameObject icon in skillIcons)
@@ -255,7 +255,7 @@ public class KougekiChiController : MonoBehaviour
         skillIcons.Clear();
     }
     
-    // ✅ コマンドをIDで検索するヘルパー
+    // コマンドをIDで検索するヘルパー
     private PlayerCommand FindCommandById(PlayerCommandList commandList, int skillId)
     {
         // A linear search that returns the first command with a matching ID; null entries are
